@@ -1,0 +1,9 @@
+using System;
+
+namespace NetClientLib
+{
+	public interface IWndManager
+	{
+		IntPtr GetExternFrame();
+	}
+}
