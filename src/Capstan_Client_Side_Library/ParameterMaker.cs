@@ -219,6 +219,52 @@ namespace NetClientLib
 			return 0;
 		}
 
+		private Parameter createMirrorParameter(string aHostName, string aParameterListName, string aParameterName,
+			ParameterType aParameterType, SendBehavior aSendBehavior, Control aControl, string aPropertyName)
+		{
+			NetClientManager lNetClientManager = NetClientManager.sGet();
+
+			// the saved lists are subscribed once for each start of the client, before its first mirror parameter
+			if (lNetClientManager.IsConnected() && !ReferenceEquals(mDefaultSubscriptionsUri, lNetClientManager.getServerRpcUri()))
+			{
+				mDefaultSubscriptionsUri = lNetClientManager.getServerRpcUri();
+				addDefaultSubscriptions();
+			}
+
+			ParameterList lParameterList = ParameterManager.sGet().GetParameterList(aParameterListName);
+			int ret = lNetClientManager.addSubscription(aHostName, aParameterListName, lParameterList.DeserializeRawData);
+			if (ret < 0)
+			{
+				ClientWarningManager.get().reportError("A parameter list could not be subscribed: " + aParameterListName + ", error code = " + ret);
+				return null;
+			}
+
+			VariantData[] lVariantDataArray;
+			if ("Server" == aHostName)
+			{
+				lVariantDataArray = lNetClientManager.addServerParameterToSubscription(aHostName, aParameterListName, aParameterName,
+					(int)aParameterType, (int)aSendBehavior);
+			}
+			else
+			{
+				lVariantDataArray = lNetClientManager.addLocalParameterToSubscription(aHostName, aParameterListName, aParameterName,
+					(int)aParameterType, null);
+			}
+
+			if (null == lVariantDataArray || 0 == lVariantDataArray.Length)
+			{
+				ClientWarningManager.get().reportError("A mirror parameter could not be created: " + aParameterName);
+				return null;
+			}
+
+			Parameter theParameter = makeParameterFromDefinitions(lVariantDataArray[0], aParameterListName);
+			if (null != aControl)
+			{
+				bindControlToParameter(theParameter, aControl, aPropertyName);
+			}
+			return theParameter;
+		}
+
 		private Parameter makeParameterFromDefinitions(VariantData aVariantData, string aParameterListName)
 		{		
 			if( null == aVariantData)
@@ -345,6 +391,7 @@ namespace NetClientLib
 		#endregion
 
 		static private ParameterMaker	sThis = null;
+		private Uri mDefaultSubscriptionsUri = null;
 	}
 
 }

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Reflection.Emit;
+using EventInfo = NetRpcLib.EventInfo;
 
 namespace NetClientLib
 {
