@@ -1,6 +1,5 @@
 // Stand-in for the maker's NetParamLibCS: the client's parameter model (Parameter, its enums and SetParamCall).
 using System;
-using System.ComponentModel;
 
 using NetDataLib;
 
@@ -29,9 +28,9 @@ namespace NetParamLibCS
   public delegate int SetParamCall(string aHostName, string aParameterName, int aParameterType, string aParameterValue);
 
   /// <summary>A parameter that a WinForms control binds to through paramValue.</summary>
-  public class Parameter : INotifyPropertyChanged
+  public class Parameter
   {
-    public event PropertyChangedEventHandler PropertyChanged;
+    /// <summary>Raised when paramValue changes: the binding of a control listens to it.</summary>
     public event EventHandler paramValueChanged;
 
     public string mDescription;
@@ -73,7 +72,6 @@ namespace NetParamLibCS
 
     internal void Resend()
     {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("paramValue"));
       paramValueChanged?.Invoke(this, EventArgs.Empty);
     }
   }

@@ -282,7 +282,7 @@ namespace NetRpcLib.Wcf.Client
     public int addTrendFromClient(string aTrendNameFullPath)
     {
       SimulatorServer lServer = Server;
-      Trend lTrend = new Trend { mId = ++lServer.mLastId, mName = Path.GetFileNameWithoutExtension(aTrendNameFullPath), mLengthSeconds = File.ReadAllLines(aTrendNameFullPath).Length };
+      Trend lTrend = new Trend { mId = lServer.mTrends.Keys.DefaultIfEmpty(0).Max() + 1, mName = Path.GetFileNameWithoutExtension(aTrendNameFullPath), mLengthSeconds = File.ReadAllLines(aTrendNameFullPath).Length };
       lServer.mTrends.Add(lTrend.mId, lTrend);
       return lTrend.mId;
     }
@@ -441,7 +441,7 @@ namespace NetRpcLib.Wcf.Client
 
     public void MoveState(int aStateIdToMove, int aToIndex)
     {
-      ExtendedStateInfo lState = GetResponsesInState(aStateIdToMove);
+      ExtendedStateInfo lState = Server.mStates.First(s => s.mId == aStateIdToMove);
       Server.mStates.Remove(lState);
       Server.mStates.Insert(aToIndex, lState);
     }

@@ -93,6 +93,7 @@ namespace NetRpcLib.Wcf.Client
 
     public void DisconnectAll()
     {
+      ExceptionHandlingClient.sGet().ReportNetworkException();
       SimulatorServer.ForgetLostProxy(this);
       if (null != mServer)
       {

@@ -1,6 +1,5 @@
 // Stand-in for the data types of the maker's NetRpcLib and NetRpcLib.Wcf, with only the fields
 // that the simulator server stand-in and its proxy use.
-using System;
 
 using NetDataLib;
 

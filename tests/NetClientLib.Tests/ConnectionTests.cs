@@ -6,6 +6,7 @@ using System.Threading;
 using NetClientLib;
 using NetCommonLib;
 using NetDataLib;
+using NetDataLib.Client;
 using NetRpcLib;
 using Xunit;
 
@@ -72,6 +73,7 @@ namespace NetClientLib.Tests
 
       mClient.stopClient();
       Assert.False(mClient.subscriptionExists("Vitals"));
+      Assert.Null(ClientFacade.sGet().GetJob("Vitals|XML"));
       Assert.True(mClient.startClient(mAddress, mAddress + "data", ClientType.Instructor, FormatterType.XML, false, true, 1));
       mClient.addOldJobs();
       Assert.True(mClient.subscriptionExists("Vitals"));
@@ -200,13 +202,13 @@ namespace NetClientLib.Tests
 
       ManualResetEvent lDone = new ManualResetEvent(false);
       List<string> lResults = new List<string>();
-      FileTransferComplete(lResults, lDone, () => mClient.uploadFile(lLocal, "up.txt", (ok, data) => { lResults.Add(data + ":" + ok); lDone.Set(); }, "up"));
-      FileTransferComplete(lResults, lDone, () => mClient.downloadFile("none.txt", lLocal + ".2", (ok, data) => { lResults.Add(data + ":" + ok); lDone.Set(); }, "down"));
+      transferAndWait(lDone, () => mClient.uploadFile(lLocal, "up.txt", (ok, data) => { lResults.Add(data + ":" + ok); lDone.Set(); }, "up"));
+      transferAndWait(lDone, () => mClient.downloadFile("none.txt", lLocal + ".2", (ok, data) => { lResults.Add(data + ":" + ok); lDone.Set(); }, "down"));
       Assert.Equal(new[] { "up:True", "down:False" }, lResults);
       Assert.True(File.Exists(Path.Combine(mContent.mFolder, "up.txt")));
     }
 
-    private static void FileTransferComplete(List<string> aResults, ManualResetEvent aDone, Action aTransfer)
+    private static void transferAndWait(ManualResetEvent aDone, Action aTransfer)
     {
       aDone.Reset();
       aTransfer();

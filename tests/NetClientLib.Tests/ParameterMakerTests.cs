@@ -45,7 +45,7 @@ namespace NetClientLib.Tests
       Start();
       mMaker.createLocalParameter("Mode", "mode", ParameterType.Output, VariantType.String, "auto", null, null);
       int lChanges = 0;
-      ParameterManager.sGet().GetParameter("Mode", ParameterType.Output).PropertyChanged += (s, e) => ++lChanges;
+      ParameterManager.sGet().GetParameter("Mode", ParameterType.Output).paramValueChanged += (s, e) => ++lChanges;
 
       Assert.Equal(0, mClient.setParameterValue("Client", "Mode", 1, "manual"));
       Assert.Equal("manual", mClient.getParameterValue("Client", "Mode", 1));
@@ -109,7 +109,7 @@ namespace NetClientLib.Tests
       Assert.Null(mMaker.createClientMirrorParameter("Local", "Unknown", ParameterType.Input, SendBehavior.OnChange, lBox, "Text"));
     }
 
-    public static void Main()
+    private static void Main()
     {
     }
 
