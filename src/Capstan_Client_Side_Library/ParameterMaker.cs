@@ -258,10 +258,7 @@ namespace NetClientLib
 			}
 
 			Parameter theParameter = makeParameterFromDefinitions(lVariantDataArray[0], aParameterListName);
-			if (null != aControl)
-			{
-				bindControlToParameter(theParameter, aControl, aPropertyName);
-			}
+			bindControlToParameter(theParameter, aControl, aPropertyName);
 			return theParameter;
 		}
 
