@@ -194,12 +194,11 @@ namespace NetRpcLib.Wcf.Client
     public ParameterListEntry[] GetParameterListEntries(string aParameterListName)
     {
       SimulatorServer lServer = Server;
-      List<string> lList;
-      if (!lServer.mContent.mParameterLists.TryGetValue(aParameterListName, out lList))
+      if (!lServer.mContent.mParameterLists.ContainsKey(aParameterListName))
       {
         return null;
       }
-      return lList.ConvertAll(k => new ParameterListEntry { mData = SimulatorServer.Copy(lServer.mParameters[k]) }).ToArray();
+      return lServer.ListData(aParameterListName).ConvertAll(d => new ParameterListEntry { mData = d }).ToArray();
     }
 
     public string GetParameterValue(string aParameterName, int aParameterType)
@@ -230,7 +229,7 @@ namespace NetRpcLib.Wcf.Client
       SimulatorServer lServer = Server;
       foreach (Subscription lSubscription in lServer.mSubscriptions.FindAll(s => s.mProxy == this && s.mJobName == aJobName))
       {
-        Deliver(lSubscription, lServer.mContent.mParameterLists[lSubscription.mParameterListName].ConvertAll(k => SimulatorServer.Copy(lServer.mParameters[k])).ToArray());
+        Deliver(lSubscription, lServer.ListData(lSubscription.mParameterListName).ToArray());
       }
     }
 

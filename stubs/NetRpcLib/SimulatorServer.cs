@@ -181,16 +181,23 @@ namespace NetRpcLib
       return new VariantData { mName = aData.mName, mType = aData.mType, mVariantType = aData.mVariantType, mValue = aData.mValue, mTraceOn = aData.mTraceOn };
     }
 
+    /// <summary>Copies of the data of a list's parameters.</summary>
+    internal List<VariantData> ListData(string aParameterListName)
+    {
+      return mContent.mParameterLists[aParameterListName].ConvertAll(k => Copy(mParameters[k]));
+    }
+
     /// <summary>Sets a parameter (the simulator's model, or a client): 0, or -1 for one the server does not hold.</summary>
     public int SetParameterValue(string aParameterName, int aParameterType, string aParameterValue)
     {
+      string lKey = MakeKey(aParameterName, aParameterType);
       VariantData lData;
-      if (!mParameters.TryGetValue(MakeKey(aParameterName, aParameterType), out lData))
+      if (!mParameters.TryGetValue(lKey, out lData))
       {
         return -1;
       }
       lData.mValue = aParameterValue;
-      Publish(MakeKey(aParameterName, aParameterType));
+      Publish(lKey);
       return 0;
     }
 
