@@ -401,10 +401,12 @@ namespace NetClientLib
 
     public virtual int addSubscription(string aHostName, string aParameterListName, DataPacketDelegate aDataPacketDelegate)
     {
+      string lJobName = null;
+
       try
       {
         // create the data transmit job
-        string lJobName = makeJobName(aParameterListName, mDataEncodingFormatter);
+        lJobName = makeJobName(aParameterListName, mDataEncodingFormatter);
 
         if (null != lJobName && 0 < lJobName.Length)
         {
@@ -426,13 +428,20 @@ namespace NetClientLib
 
             GC.KeepAlive(this);
 
-            return mSapsManikinProxy.AddSubscription(lSubscriberURI, mDataEncodingFormatter, true, -1, lJobName, aParameterListName, aDataPacketDelegate);
+            int lResult = mSapsManikinProxy.AddSubscription(lSubscriberURI, mDataEncodingFormatter, true, -1, lJobName, aParameterListName, aDataPacketDelegate);
+
+            // a failed subscription is not kept, so that it can be made again
+            if (0 > lResult) mJobNameList.Remove(lJobName);
+
+            return lResult;
           }
           else //it's not a subscription to the server
           {
             if (0 < aHostName.Length && aHostName.ToLower().Equals("client"))
             {
               int retval = mParameterManager.AddComponentParameterList(aParameterListName);
+
+              if (0 > retval) mJobNameList.Remove(lJobName);
 
               GC.KeepAlive(this);
 
@@ -441,9 +450,15 @@ namespace NetClientLib
 
             IGenericUserControl lControl = null;
 
-            if (!mComponentsList.TryGetValue(aHostName, out lControl)) return -3;
+            if (!mComponentsList.TryGetValue(aHostName, out lControl))
+            {
+              mJobNameList.Remove(lJobName);
+              return -3;
+            }
 
             int controlRetval = lControl.AddSubscription(aParameterListName);
+
+            if (0 > controlRetval) mJobNameList.Remove(lJobName);
 
             GC.KeepAlive(this);
             return controlRetval;
@@ -457,6 +472,8 @@ namespace NetClientLib
       catch (Exception eXcp)
       {
         ClientWarningManager.get().reportException(eXcp);
+
+        if (null != lJobName) mJobNameList.Remove(lJobName);
       }
 
       GC.KeepAlive(this);
@@ -665,7 +682,7 @@ namespace NetClientLib
 
       GC.KeepAlive(this);
 
-      return 0;
+      return -3;
     }
 
     /// <summary>
@@ -722,7 +739,7 @@ namespace NetClientLib
 
       GC.KeepAlive(this);
 
-      return 0;
+      return -3;
     }
 
     public virtual void resendParameterValue(string aHostName, string aParameterName, int aParameterType)

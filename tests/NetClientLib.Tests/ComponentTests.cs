@@ -67,6 +67,7 @@ namespace NetClientLib.Tests
       Assert.True(mClient.IsComponentLoaded("Monitor"));
       Assert.Equal(new[] { "Monitor" }, mClient.GetComponentsNameList());
 
+      Assert.Equal(-3, mClient.addSubscription("Screen", "Display", null));
       Assert.Equal(7, mClient.addSubscription("Monitor", "Display", null));
       Assert.Equal("2", mClient.addLocalParameterToSubscription("Monitor", "Display", "Gain", 0, null)[0].mValue);
       Assert.Equal(0, mClient.setParameterValue("Monitor", "Gain", 0, "3"));

@@ -226,6 +226,9 @@ namespace NetClientLib.Tests
       Assert.Null(mClient.getParameterValue("Server", "HR", 0));
       Assert.Equal(0, mClient.getNewLockId());
       Assert.Equal(-4, mClient.addSubscription("Server", "Vitals", receive));
+      Assert.False(mClient.subscriptionExists("Vitals"));
+      Assert.NotEqual(0, mClient.setParameterValue("Server", "HR", 0, "70"));
+      Assert.NotEqual(0, mClient.setParameterValueSynchronous("Server", "HR", 0, "70"));
       Assert.Null(mClient.GetServerTime());
       Assert.Equal(-1, mClient.setException(new ExceptionData()));
       Assert.Contains("Not connected to the simulator server " + mAddress, File.ReadAllText(ClientWarningManager.sLogFile));
