@@ -473,7 +473,7 @@ namespace NetClientLib
       {
         ClientWarningManager.get().reportException(eXcp);
 
-        if (null != lJobName) mJobNameList.Remove(lJobName);
+        mJobNameList.Remove(lJobName);
       }
 
       GC.KeepAlive(this);
