@@ -590,7 +590,7 @@ namespace NetClientLib
       {
         if (null == aHostName || 0 == aHostName.Length || aHostName.ToLower().Equals("server"))
         {
-          string retval = mSapsManikinProxy.GetParameterValue(aParameterName, (int)aParameterType);
+          string retval = mSapsManikinProxy.GetParameterValue(aParameterName, aParameterType);
 
           GC.KeepAlive(this);
 
@@ -645,7 +645,7 @@ namespace NetClientLib
       {
         if (null == aHostName || 0 == aHostName.Length || aHostName.ToLower().Equals("server"))
         {
-          int result = mSapsManikinProxy.SetParameterValue(aParameterName, (int)aParameterType, aParameterValue);
+          int result = mSapsManikinProxy.SetParameterValue(aParameterName, aParameterType, aParameterValue);
 
           GC.KeepAlive(this);
 
@@ -702,7 +702,7 @@ namespace NetClientLib
       {
         if (null == aHostName || 0 == aHostName.Length || aHostName.ToLower().Equals("server"))
         {
-          int result = mSapsManikinProxy.SetParameterValueSynchronous(aParameterName, (int)aParameterType, aParameterValue);
+          int result = mSapsManikinProxy.SetParameterValueSynchronous(aParameterName, aParameterType, aParameterValue);
 
           GC.KeepAlive(this);
 
@@ -750,7 +750,7 @@ namespace NetClientLib
       {
         if (null == aHostName || 0 == aHostName.Length || aHostName.ToLower().Equals("server"))
         {
-          mSapsManikinProxy.ResendParameterValue(aParameterName, (int)aParameterType);
+          mSapsManikinProxy.ResendParameterValue(aParameterName, aParameterType);
         }
         else
         {
