@@ -330,7 +330,7 @@ namespace NetClientLib
 					while (!string.IsNullOrEmpty(streamData))
 					{
 						ParamSubscribeInfo lPSI = new ParamSubscribeInfo();
-						lPSI.aParameterName = streamData.Substring(0, streamData.Length - 2).ToString();
+						lPSI.aParameterName = streamData.Substring(0, streamData.Length - 2);
 						lPSI.aParameterType = int.Parse(streamData.Substring(streamData.Length - 1));
 						lPSIList.Add(lPSI);
 						streamData = sr.ReadLine();
@@ -357,7 +357,7 @@ namespace NetClientLib
 					{
 						for (int i = 0; i < lVariantDataArray.Length; ++i)
 						{
-							Parameter theParameter = makeParameterFromDefinitions(lVariantDataArray[i], paramName);
+							makeParameterFromDefinitions(lVariantDataArray[i], paramName);
 						}
 					}
 				}

@@ -2348,7 +2348,6 @@ namespace NetClientLib
       DataPacket lDataPacket;
 
       CompressedDataPacket[] lCompressedDataPacketOnLoan;
-      CompressedDataPacket[] lCompressedDataPacketArray;
 
 
       SapsManikinProxy lProxy = mSapsManikinProxy;
@@ -2359,11 +2358,9 @@ namespace NetClientLib
 
         if (null != lCompressedDataPacketOnLoan)
         {
-          lCompressedDataPacketArray = lCompressedDataPacketOnLoan;
-
-          for (int i = 0; i < lCompressedDataPacketArray.Length; i++)
+          for (int i = 0; i < lCompressedDataPacketOnLoan.Length; i++)
           {
-            lDataPacket = lCompressedDataPacketArray[i].GetDataPacket(true);
+            lDataPacket = lCompressedDataPacketOnLoan[i].GetDataPacket(true);
 
             string lJobName = lDataPacket.mJobData.mName;
 
@@ -2396,7 +2393,6 @@ namespace NetClientLib
       DataPacket lDataPacket;
 
       CompressedDataPacket[] lCompressedDataPacketOnLoan;
-      CompressedDataPacket[] lCompressedDataPacketArray;
 
 
       SapsManikinProxy lProxy = mSapsManikinProxy;
@@ -2407,11 +2403,9 @@ namespace NetClientLib
 
         if (null != lCompressedDataPacketOnLoan)
         {
-          lCompressedDataPacketArray = lCompressedDataPacketOnLoan;
-
-          for (int i = 0; i < lCompressedDataPacketArray.Length; i++)
+          for (int i = 0; i < lCompressedDataPacketOnLoan.Length; i++)
           {
-            lDataPacket = lCompressedDataPacketArray[i].GetDataPacket(true);
+            lDataPacket = lCompressedDataPacketOnLoan[i].GetDataPacket(true);
 
             string lJobName = lDataPacket.mJobData.mName;
 
